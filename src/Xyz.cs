@@ -24,6 +24,8 @@ namespace KomiGo
                 ServerForDebug = this;
             }
         }
+        /// <summary>公開したServerをリースの期限で破棄させない</summary>
+        public override object InitializeLifetimeService(){ return null; }
 		public void Clear(){ lock(sync){
 			Data=new Data();
 			_Revision=0;
