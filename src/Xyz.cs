@@ -186,7 +186,6 @@ namespace KomiGo
                     if(mp.Play.FirstPlayer==nam) mp.Play.IsFirstLogin=false;
                     else if(mp.Play.SecondPlayer==nam) mp.Play.IsSecondLogin=false;
                     else continue;
-                    break;
                 }
                 CheckMatchPlay();
                 Data.Save(++_Revision);
@@ -318,7 +317,7 @@ namespace KomiGo
                 IgoState junk=(IgoState)(junkB+(junkB<5?2:-2));
                 for(int i=0;i<p.Size;i++)
                     for(int j=0;j<p.Size;j++)
-                        if(bf[i, j]>=0) p.Ban[i, j]=junk;
+                        if(bf[i, j]<0) p.Ban[i, j]=junk;
                 p.CheckPlace();
                 Data.Save(++_Revision);
             } return true;
