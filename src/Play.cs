@@ -86,7 +86,7 @@ namespace KomiGo
         public String StartTime
         {
             get { return _StartTime.ToString("yy/MM/dd HH:mm"); }
-            set { DateTime.TryParse(value, out _StartTime); }
+            set { DateTime.TryParseExact(value, "yy/MM/dd HH:mm", null, System.Globalization.DateTimeStyles.None, out _StartTime); }
         }
 
         public String Params
@@ -155,7 +155,7 @@ namespace KomiGo
                     // RE is optional. "RE[0]" does not match [BW], so a draw leaves MatchCount at
                     // 0.
                     Match m = Regex.Match(s[1],
-                        @"PB\[([^\]]*)\]PW\[([^\]]*)\]HA\[([^\]]*)\]KO\[([^\]]*)\](?:RE\[([BW])\+([^\]]*)\]|)");
+                        @"PB\[([^\]]*)\]PW\[([^\]]*)\]HA\[([^\]]*)\]KO\[([^\]]*)\](?:AB(?:\[[^\]]*\])*)?(?:RE\[([BW])\+([^\]]*)\]|)");
                     FirstPlayer = m.Groups[1].Value;
                     SecondPlayer = m.Groups[2].Value;
                     Handicap = Int32.Parse(m.Groups[3].Value);
@@ -337,9 +337,9 @@ namespace KomiGo
         private static List<Int32[]> GetHandicapPos(Int32 sz, Int32 h)
         {
             List<Int32[]> ret = new List<Int32[]>();
-            // For a 19 board, _2=4 and _1=5, giving lines 4, 9 and 14. For a 9 board, the lines
+            // For a 19 board, _2=3 and _1=6, giving lines 3, 9 and 15. For a 9 board, the lines
             // are 2, 4 and 6.
-            Int32 _2 = sz / 4, _1 = (sz + 2) / 4;
+            Int32 _2 = Math.Min(sz / 4, 3), _1 = (sz - 1) / 2 - _2;
             // Only odd counts 5, 7 and 9 take the centre point. Larger counts add side points on
             // top of the corners.
             if (h == 5 || h == 7 || h == 9) ret.Add(new Int32[] { _2 + _1, _2 + _1 });
@@ -412,10 +412,11 @@ namespace KomiGo
                 Ban[y, x] = IgoState.Empty;   // 自殺手
                 return false;
             }
+            Int32 fa = FirstAgehama, sa = SecondAgehama;
             PutCheck(y, x, false);
             // If the result repeats the previous position, it is a ko recapture. The whole board,
-            // captures included, is restored.
-            if (IsKoh()) { Ban = bb; return false; }
+            // captures and prisoners included, is restored.
+            if (IsKoh()) { Ban = bb; FirstAgehama = fa; SecondAgehama = sa; return false; }
 
             Pre = bb;
             if (bAddHand)
@@ -534,7 +535,7 @@ namespace KomiGo
             }
             for (Int32 y = 0; y < _Size; y++)
                 for (Int32 x = 0; x < _Size; x++)
-                    if ((Int32)Ban[y, x] < 3) Ban[y, x] = (IgoState)(3 - b[y, x]);  // 数値をIgoStateに当てはめる
+                    if ((Int32)Ban[y, x] < 3) Ban[y, x] = (IgoState)((3 - b[y, x]) % 3);  // 数値をIgoStateに当てはめる
         }
 
         internal Int32[,] GetIntArray()
