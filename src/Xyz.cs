@@ -185,7 +185,6 @@ namespace KomiGo
                     if(mp.Play==null || mp.IsTemp) continue;
                     if(mp.Play.FirstPlayer==nam) mp.Play.IsFirstLogin=false;
                     else if(mp.Play.SecondPlayer==nam) mp.Play.IsSecondLogin=false;
-                    else continue;
                 }
                 CheckMatchPlay();
                 Data.Save(++_Revision);
