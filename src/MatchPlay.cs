@@ -46,7 +46,7 @@ namespace KomiGo
             {
                 String[] slst = HttpUtility.HtmlDecode(value).Split('\n');
                 _Chat.Clear();
-                foreach (String s in slst) _Chat.AddLast(s);
+                if (value.Length > 0) foreach (String s in slst) _Chat.AddLast(s);
             }
         }
         public void AddChat(String s)

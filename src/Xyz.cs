@@ -124,7 +124,7 @@ namespace KomiGo
             for(int i=Data.PlayerList.Count-1;i>=0;i--){
                 Player ply=Data.PlayerList[i];
                 TimeSpan s=DateTime.Now-ply.Access;
-                if(s.TotalSeconds>3) Data.PlayerList.RemoveAt(i);
+                if(s.TotalSeconds>3) DelPlayer(ply.Name);
             }
         }
         internal void CheckMatchPlay(){
