@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Xml.Serialization;
-using KomiGo;
 
 namespace KomiGo
 {
@@ -41,20 +38,20 @@ namespace KomiGo
             Data.MatchPlays.Add(mp);
 			Data.Save(++_Revision);
 		} }
-        public List<int[]> GetMatchPlayIDList(){ lock(sync){ unchecked{
+        public List<int[]> GetMatchPlayIDList(){ lock(sync){
 			List<int[]> rt=new List<int[]>();
             Dictionary<string, int> nam2id=new Dictionary<string,int>();
             for(int i=0; i<Data.PlayerList.Count; i++)
                 nam2id[Data.PlayerList[i].Name] = i;
             foreach(MatchPlay mp in Data.MatchPlays){
                 if(mp.Play==null||mp.IsTemp) continue;
-                int ido1,ido2;
-                if(!nam2id.TryGetValue(mp.Play.FirstPlayer,out ido1)||
-                    !nam2id.TryGetValue(mp.Play.SecondPlayer,out ido2)) continue;
-                rt.Add(new int[]{ido1,ido2});
+                int id1,id2;
+                if(!nam2id.TryGetValue(mp.Play.FirstPlayer,out id1)||
+                    !nam2id.TryGetValue(mp.Play.SecondPlayer,out id2)) continue;
+                rt.Add(new int[]{id1,id2});
             }
             return rt;
-        } } }
+        } }
         public List<Player> GetPlayerList(){
             lock(sync){ return Data.PlayerList; }
         }
@@ -131,15 +128,15 @@ namespace KomiGo
             Dictionary<string,int> dic=new Dictionary<string,int>();
             for(int j=1;j<Data.MatchPlays.Count;j++)
                 dic[Data.MatchPlays[j].Key]=j;
-            bool[] j1=new bool[Data.MatchPlays.Count];
+            bool[] inUse=new bool[Data.MatchPlays.Count];
             foreach(Player ply in Data.PlayerList){
                 int j;
                 if(ply.CurrentKey!=null&&dic.TryGetValue(ply.CurrentKey,out j))
-                    j1[j]=true;
+                    inUse[j]=true;
             }
             for(int j=Data.MatchPlays.Count-1;j>=1;j--){
                 MatchPlay mp=Data.MatchPlays[j];
-                if(!j1[j] && ((int)mp.Play.MatchStatus>2 || mp.IsTemp))
+                if(!inUse[j] && (mp.Play.MatchStatus>MatchStatus.Ending || mp.IsTemp))
                     Data.MatchPlays.RemoveAt(j);
             }
         }
@@ -216,15 +213,15 @@ namespace KomiGo
         } return false; }
         #endregion
         #region File
-        public bool Save(){ lock(sync){ unchecked{
+        public bool Save(){ lock(sync){
             return Data.Save(_Revision);
-        } } }
-        public bool Load(string fnam){ lock(sync){ unchecked{
+        } }
+        public bool Load(string fnam){ lock(sync){
             _Revision=0; bool rt=Data.Load(fnam);
             foreach(MatchPlay mpb in Data.MatchPlays)
                 if(mpb.Play!=null) SetLogin(mpb);
             return rt;
-        } } }
+        } }
         public List<string> AllPlayList(){ List<string> rt=new List<string>();
             lock(sync){ foreach(Play x in Data.PlayList) rt.Add(x.Title(null));
         } return rt; }
@@ -242,11 +239,11 @@ namespace KomiGo
             Data.ProposeList.Add(mcd);
             Data.Save(++_Revision);
         } return true; }
-        public bool ExistPropose(string nam){ lock(sync){ unchecked{
+        public bool ExistPropose(string nam){ lock(sync){
             foreach(MatchCondition m in Data.ProposeList)
                 if(m.RequestPlayer==nam) return true;
-        } } return false; }
-        public bool CancelPropose(string nam){ lock(sync){ unchecked{
+        } return false; }
+        public bool CancelPropose(string nam){ lock(sync){
             for(int i=0; i<Data.ProposeList.Count; i++){
                 MatchCondition m=Data.ProposeList[i];
                 if(m.RequestPlayer!=nam) continue;
@@ -254,8 +251,8 @@ namespace KomiGo
                 Data.Save(++_Revision);
                 return true;
             }
-        } } return false; }
-        public bool AcceptPropose(string nam){ lock(sync){ unchecked{
+        } return false; }
+        public bool AcceptPropose(string nam){ lock(sync){
             for(int i=0; i<Data.ProposeList.Count; i++){
                 MatchCondition m=Data.ProposeList[i];
                 if(m.RequestPlayer!=nam) continue;
@@ -273,7 +270,7 @@ namespace KomiGo
                 Data.Save(++_Revision);
                 return true;
             }
-        } } return false; }
+        } return false; }
         public bool Put(string key, int y, int x){
             if(key==null) return false;
             lock(sync){
@@ -289,15 +286,15 @@ namespace KomiGo
             lock(sync){
                 MatchPlay mpb=GetMatchPlay(key);
                 if(mpb==null) return false;
-                Play nano=mpb.Play;
-                if(nano.MatchStatus==MatchStatus.Player1) nano.Player1Pass=true;
-                else if(nano.MatchStatus==MatchStatus.Player2) nano.Player2Pass=true;
+                Play play=mpb.Play;
+                if(play.MatchStatus==MatchStatus.Player1) play.Player1Pass=true;
+                else if(play.MatchStatus==MatchStatus.Player2) play.Player2Pass=true;
                 else return false;
-                nano.MatchStatus=(MatchStatus)(1-(int)nano.MatchStatus);
-                if(nano.Player1Pass && nano.Player2Pass){
-                    nano.MatchStatus=MatchStatus.Ending;
-                    nano.Pre=null;
-                    nano.CheckPlace();
+                play.MatchStatus=(MatchStatus)(1-(int)play.MatchStatus);
+                if(play.Player1Pass && play.Player2Pass){
+                    play.MatchStatus=MatchStatus.Ending;
+                    play.Pre=null;
+                    play.CheckPlace();
                 }
                 Data.Save(++_Revision);
             } return true;
@@ -309,14 +306,14 @@ namespace KomiGo
                 if(mpb==null) return false;
                 Play p=mpb.Play;
                 if(y<0||x<0||y>=p.Ban.GetLength(0)||x>=p.Ban.GetLength(1)) return false;
-                int junkB=(int)p.Ban[y,x];
-                if(junkB<3||p.MatchStatus!=MatchStatus.Ending) return false;
+                IgoState state=p.Ban[y,x];
+                if(state<IgoState.DeadBlack||p.MatchStatus!=MatchStatus.Ending) return false;
                 int[,] bf=p.GetIntArray();
                 SetRen(bf, y, x, -1);
-                IgoState junk=(IgoState)(junkB+(junkB<5?2:-2));
+                IgoState toggled=state+(state<IgoState.Black?2:-2);
                 for(int i=0;i<p.Size;i++)
                     for(int j=0;j<p.Size;j++)
-                        if(bf[i, j]<0) p.Ban[i, j]=junk;
+                        if(bf[i, j]<0) p.Ban[i, j]=toggled;
                 p.CheckPlace();
                 Data.Save(++_Revision);
             } return true;
@@ -324,7 +321,7 @@ namespace KomiGo
         internal static int SetRen(int[,] ban, int x, int y, int c){
             LinkedList<int[]> lst=new LinkedList<int[]>();
             lst.AddLast(new int[]{x,x,y,y});
-            int cont=ban[x,y], junk=0, cnt=ban.GetLength(0);
+            int cont=ban[x,y], changed=0, cnt=ban.GetLength(0);
             do{
                 int[] a=lst.First.Value;
                 lst.RemoveFirst();
@@ -334,7 +331,7 @@ namespace KomiGo
                 while(rx+1<cnt && ban[rx+1,cy]==cont) rx++;
                 while(lx>0 && ban[lx-1,cy]==cont) lx--;
                 for(int i1=lx; i1<=rx; i1++)
-                    if(ban[i1,cy]!=c) { junk++; ban[i1,cy]=c; }
+                    if(ban[i1,cy]!=c) { changed++; ban[i1,cy]=c; }
                 if((cy-=1)>=0)
                     if(cy==py) {SetRenSub(ban,lst,lx,lx1,cy,cy+1,cont);
                               SetRenSub(ban,lst,rx1,rx,cy,cy+1,cont);}
@@ -344,7 +341,7 @@ namespace KomiGo
                               SetRenSub(ban,lst,rx1,rx,cy,cy-1,cont);}
                     else SetRenSub(ban,lst,lx,rx,cy,cy-1,cont);
             }while(lst.Count>0);
-            return junk;
+            return changed;
         }
         static void SetRenSub(int[,] ban,LinkedList<int[]> lst,
             int lx,int rx,int y,int py,int c){
@@ -392,7 +389,7 @@ namespace KomiGo
             lock(sync){
                 MatchPlay mpb=GetMatchPlay(key);
                 if(mpb==null||!mpb.IsTemp||mpb.Play.Hand.Count==0
-                    ||(int)mpb.Play.MatchStatus>=2) return false;
+                    ||mpb.Play.MatchStatus>=MatchStatus.Ending) return false;
                 mpb.Play.Hand.RemoveAt(mpb.Play.Hand.Count-1);
                 mpb.Play.DoHand(mpb.Play.Hand.Count-1,true);
                 Data.Save(++_Revision);
