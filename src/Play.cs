@@ -123,27 +123,27 @@ namespace KomiGo
         {
             get
             {
-                String ww = "";
+                String extra = "";
                 // A resignation is written as "R", otherwise the absolute margin. For example,
                 // -6.5 gives "6.5]".
-                String dd = (Double.IsInfinity(this.MatchCount) ? "R" : Math.Abs(this.MatchCount).ToString()) + "]";
+                String margin = (Double.IsInfinity(this.MatchCount) ? "R" : Math.Abs(this.MatchCount).ToString()) + "]";
                 if (this.Handicap > 0)
                 {
                     List<Int32[]> lst = GetHandicapPos(this._Size, this.Handicap);
-                    ww = "AB";
+                    extra = "AB";
                     // SGF coordinates are column letter then row letter. Column 3, row 2 gives
                     // "dc".
-                    foreach (Int32[] xy in lst) ww += "[" + (Char)(xy[1] + 97) + (Char)(xy[0] + 97) + "]";
+                    foreach (Int32[] xy in lst) extra += "[" + (Char)(xy[1] + 97) + (Char)(xy[0] + 97) + "]";
                 }
                 switch (this._MatchStatus)
                 {
-                    case MatchStatus.Draw: ww += "RE[0]"; break;
-                    case MatchStatus.Player1Win: ww += "RE[B+" + dd; break;
-                    case MatchStatus.Player2Win: ww += "RE[W+" + dd; break;
+                    case MatchStatus.Draw: extra += "RE[0]"; break;
+                    case MatchStatus.Player1Win: extra += "RE[B+" + margin; break;
+                    case MatchStatus.Player2Win: extra += "RE[W+" + margin; break;
                 }
                 return String.Format(
                     "(;GM[1]FF[1]SZ[{0}]PB[{1}]PW[{2}]HA[{3}]KO[{4}]{5}DT[{6}];{7})",
-                    this._Size, this.FirstPlayer, this.SecondPlayer, Handicap, Komi, ww, _StartTime.ToString("yyyy-MM-dd"), String.Join(";", Hand.ToArray()));
+                    this._Size, this.FirstPlayer, this.SecondPlayer, Handicap, Komi, extra, _StartTime.ToString("yyyy-MM-dd"), String.Join(";", Hand.ToArray()));
             }
             set
             {
@@ -161,13 +161,13 @@ namespace KomiGo
                     Handicap = Int32.Parse(m.Groups[3].Value);
                     Komi = Math.Round(Double.Parse(m.Groups[4].Value), 1);
                     MatchCount = 0;
-                    String b0 = m.Groups[5].Value;
-                    if (!String.IsNullOrEmpty(b0))
+                    String winner = m.Groups[5].Value;
+                    if (!String.IsNullOrEmpty(winner))
                     {
-                        String b = m.Groups[6].Value;
-                        Double a = (b == "R" ? Double.PositiveInfinity : Double.Parse(b));
+                        String margin = m.Groups[6].Value;
+                        Double a = (margin == "R" ? Double.PositiveInfinity : Double.Parse(margin));
                         // "W+R" gives negative infinity, meaning White won by resignation.
-                        MatchCount = Math.Round(a * (b0 == "B" ? 1 : -1), 1);
+                        MatchCount = Math.Round(a * (winner == "B" ? 1 : -1), 1);
                     }
 
                     Hand = new List<String>();
@@ -307,9 +307,9 @@ namespace KomiGo
         {
         }
 
-        public Play(String s1, String s2, Int32 ha, Double ko, Int32 n0)
+        public Play(String s1, String s2, Int32 ha, Double ko, Int32 size)
         {
-            this._Size = n0;
+            this._Size = size;
             this.FirstPlayer = s1;
             this.SecondPlayer = s2;
             this.Handicap = ha;
@@ -337,20 +337,20 @@ namespace KomiGo
         private static List<Int32[]> GetHandicapPos(Int32 sz, Int32 h)
         {
             List<Int32[]> ret = new List<Int32[]>();
-            // For a 19 board, _2=3 and _1=6, giving lines 3, 9 and 15. For a 9 board, the lines
+            // For a 19 board, edge=3 and gap=6, giving lines 3, 9 and 15. For a 9 board, the lines
             // are 2, 4 and 6.
-            Int32 _2 = Math.Min(sz / 4, 3), _1 = (sz - 1) / 2 - _2;
+            Int32 edge = Math.Min(sz / 4, 3), gap = (sz - 1) / 2 - edge;
             // Only odd counts 5, 7 and 9 take the centre point. Larger counts add side points on
             // top of the corners.
-            if (h == 5 || h == 7 || h == 9) ret.Add(new Int32[] { _2 + _1, _2 + _1 });
-            if (h > 7) { ret.Add(new Int32[] { _2 + _1, _2 }); ret.Add(new Int32[] { _2 + _1, _2 + _1 * 2 }); }
-            if (h > 5) { ret.Add(new Int32[] { _2, _2 + _1 }); ret.Add(new Int32[] { _2 + _1 * 2, _2 + _1 }); }
-            if (h > 3) ret.Add(new Int32[] { _2, _2 });
-            if (h > 2) ret.Add(new Int32[] { _2 + _1 * 2, _2 + _1 * 2 });
+            if (h == 5 || h == 7 || h == 9) ret.Add(new Int32[] { edge + gap, edge + gap });
+            if (h > 7) { ret.Add(new Int32[] { edge + gap, edge }); ret.Add(new Int32[] { edge + gap, edge + gap * 2 }); }
+            if (h > 5) { ret.Add(new Int32[] { edge, edge + gap }); ret.Add(new Int32[] { edge + gap * 2, edge + gap }); }
+            if (h > 3) ret.Add(new Int32[] { edge, edge });
+            if (h > 2) ret.Add(new Int32[] { edge + gap * 2, edge + gap * 2 });
             if (h > 0)
             {
-                ret.Add(new Int32[] { _2, _2 + _1 * 2 });
-                ret.Add(new Int32[] { _2 + _1 * 2, _2 });
+                ret.Add(new Int32[] { edge, edge + gap * 2 });
+                ret.Add(new Int32[] { edge + gap * 2, edge });
             }
             return ret;
         }
@@ -403,7 +403,7 @@ namespace KomiGo
             IgoState[,] bb = (IgoState[,])Ban.Clone();
             // The turn status is mapped to a stone colour through the enum order, so that order
             // must not change.
-            IgoState st = (IgoState)_MatchStatus + 5;
+            IgoState st = IgoState.Black + (Int32)_MatchStatus;
             Ban[y, x] = st;
             // A probe with bTemp true removes nothing. A move is suicide only if it captures
             // nothing and its own group has no liberty.
@@ -535,7 +535,7 @@ namespace KomiGo
             }
             for (Int32 y = 0; y < _Size; y++)
                 for (Int32 x = 0; x < _Size; x++)
-                    if ((Int32)Ban[y, x] < 3) Ban[y, x] = (IgoState)((3 - b[y, x]) % 3);  // 数値をIgoStateに当てはめる
+                    if (Ban[y, x] < IgoState.DeadBlack) Ban[y, x] = (IgoState)((3 - b[y, x]) % 3);  // 数値をIgoStateに当てはめる
         }
 
         internal Int32[,] GetIntArray()
