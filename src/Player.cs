@@ -52,9 +52,9 @@ namespace KomiGo
         /// </summary>
         public System.Drawing.PointF PointF(Int32 i, Int32 n)
         {
-            System.Single sqrt3_4 = .32f;
-            return new System.Drawing.PointF((System.Single)(Math.Cos(2 * i * Math.PI / n) * sqrt3_4 + 0.5),
-                (System.Single)(Math.Sin(2 * i * Math.PI / n) * sqrt3_4 + 0.5));
+            System.Single radius = .32f;
+            return new System.Drawing.PointF((System.Single)(Math.Cos(2 * i * Math.PI / n) * radius + 0.5),
+                (System.Single)(Math.Sin(2 * i * Math.PI / n) * radius + 0.5));
         }
         /// <summary>
         /// Returns a square of side 0.32 centred on PointF(i, n), so it lies inside the unit
@@ -62,9 +62,9 @@ namespace KomiGo
         /// </summary>
         public System.Drawing.RectangleF RectangleF(Int32 i, Int32 n)
         {
-            System.Single _4 = .16f;
+            System.Single half = .16f;
             System.Drawing.PointF pt = PointF(i, n);
-            return new System.Drawing.RectangleF(pt.X - _4, pt.Y - _4, _4 * 2, _4 * 2);
+            return new System.Drawing.RectangleF(pt.X - half, pt.Y - half, half * 2, half * 2);
         }
     }
 
