@@ -88,7 +88,7 @@ namespace KomiGo
         // Saved proposals are not restored; pending proposals are dropped on every load.
         _ProposeList.Clear();
         MatchPlays = kd.MatchPlays;
-        System.Console.WriteLine(" {0} Load", DateTime.Now.ToString("MM/dd HH:mm"));
+        Console.WriteLine(" {0} Load", DateTime.Now.ToString("MM/dd HH:mm"));
       }
       catch
       {
